@@ -1,0 +1,60 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Threading;
+using Xunit;
+
+namespace FlipControllerWinForm.Tests
+{
+    /// <summary>
+    /// The start command as its user runs it: the services stand-in, then FlipController.exe, as
+    /// processes in a fresh folder. In-process tests can't reach the services: the test host reads
+    /// its own .config.
+    /// </summary>
+    public class StartCommandTests
+    {
+        private static Process StartMono(string exe, string folder)
+        {
+            ProcessStartInfo info = new ProcessStartInfo("mono", "\"" + exe + "\"");
+            info.WorkingDirectory = folder;
+            info.UseShellExecute = false;
+            info.RedirectStandardOutput = true;
+            return Process.Start(info);
+        }
+
+        [Fact]
+        public void StartInTabletModeTurnsTouchpadsOffAndWifiPowerLow()
+        {
+            string bin = Path.GetDirectoryName(typeof(StartCommandTests).Assembly.Location);
+            string folder = Path.Combine(Path.GetTempPath(), "FlipControllerStart-" + Guid.NewGuid().ToString("N"));
+            string device = Path.Combine(folder, "FlipDevice.ini");
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(device, "FlipOver=True\nPTPHardwareIDs=PTP_A,PTP_B\nWifiPowerChange=True\nWifiSetting=Realtek\n");
+
+            Process services = StartMono(Path.Combine(bin, "FlipServices.exe"), folder);
+            Process controller = null;
+            try
+            {
+                string line;
+                while ((line = services.StandardOutput.ReadLine()) != null && !line.Contains("listening"))
+                {
+                }
+                controller = StartMono(Path.Combine(bin, "FlipController.exe"), folder);
+
+                Stopwatch watch = Stopwatch.StartNew();
+                while (!File.ReadAllText(device).Contains("WifiProduct=") && watch.Elapsed < TimeSpan.FromSeconds(20))
+                    Thread.Sleep(200);
+            }
+            finally
+            {
+                services.Kill();
+                if (controller != null)
+                    controller.Kill();
+            }
+
+            string[] lines = File.ReadAllLines(device);
+            foreach (string expected in new[] { "KeyboardLight=False", "GSensor=False", "TouchPad=False", "PTP PTP_A=False", "PTP PTP_B=False", "WifiLow=True", "WifiProduct=Realtek" })
+                Assert.Contains(expected, lines);
+        }
+    }
+}
