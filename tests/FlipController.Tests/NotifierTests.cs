@@ -2,8 +2,12 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Threading;
+using System.Windows.Forms;
+using Microsoft.Win32;
 using StaticTools;
+using Windows7.Sensors;
 using Xunit;
 
 namespace FlipControllerWinForm.Tests
@@ -11,7 +15,8 @@ namespace FlipControllerWinForm.Tests
     /// <summary>
     /// The notifier that FlipController.Start() brings up, in this process, reading and writing the
     /// device file of the StaticTools stand-in in a fresh folder. No PTP IDs and no Wi-Fi power
-    /// change, so no service is called.
+    /// change, so no service is called. Each event is delivered as the host would, to the started
+    /// notifier's own handler.
     /// </summary>
     [TestCaseOrderer("FlipControllerWinForm.Tests.DeclarationOrderer", "FlipController.Tests")]
     public class NotifierTests
@@ -35,6 +40,61 @@ namespace FlipControllerWinForm.Tests
             Assert.Equal(laptop.ToString(), DeviceFile.Read("TouchPad"));
         }
 
+        /// <summary>
+        /// Moves the hinge in the device file to the mode opposite the applied one without telling the
+        /// notifier, and answers whether that is laptop mode.
+        /// </summary>
+        private static bool MoveHingeSilently()
+        {
+            bool laptopApplied = DeviceFile.Read("KeyboardLight") == "True";
+            DeviceFile.Write("FlipOver", laptopApplied);
+            return !laptopApplied;
+        }
+
+        private static void SendToWndProc(int msg, int wParam, IntPtr lParam)
+        {
+            FlipController notifier = Notifier;
+            notifier.Invoke(new Action(() =>
+            {
+                object[] args = { Message.Create(notifier.Handle, msg, (IntPtr)wParam, lParam) };
+                typeof(FlipController).GetMethod("WndProc", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(notifier, args);
+            }));
+        }
+
+        private static void SendHingeChange(bool flipOver)
+        {
+            DeviceFile.Write("FlipOver", flipOver);
+            SendToWndProc(0x0400, 250, IntPtr.Zero);
+        }
+
+        /// <summary>
+        /// WM_POWERBROADCAST with PBT_POWERSETTINGCHANGE for the lid switch; data 0 is closed. The
+        /// handler reads an Int32 just past the 24-byte struct, so 28 bytes are allocated.
+        /// </summary>
+        private static void SendLidSwitch(int data)
+        {
+            IntPtr setting = Marshal.AllocHGlobal(28);
+            try
+            {
+                Marshal.Copy(new Guid("ba3e0f4d-b817-4094-a2d1-d56379e6a0f3").ToByteArray(), 0, setting, 16);
+                Marshal.WriteInt32(setting, 16, 4);
+                Marshal.WriteInt32(setting, 20, data);
+                Marshal.WriteInt32(setting, 24, data);
+                SendToWndProc(536, 0x8013, setting);
+            }
+            finally
+            {
+                Marshal.FreeHGlobal(setting);
+            }
+        }
+
+        private static void AssertDeviceFileUnchangedBy(Action deliver)
+        {
+            string before = File.ReadAllText("FlipDevice.ini");
+            deliver();
+            Assert.Equal(before, File.ReadAllText("FlipDevice.ini"));
+        }
+
         private static void WaitUntil(Func<bool> condition)
         {
             Stopwatch watch = Stopwatch.StartNew();
@@ -52,6 +112,58 @@ namespace FlipControllerWinForm.Tests
 
             WaitUntil(() => Notifier != null && DeviceFile.Read("TouchPad") != "");
             AssertModeApplied(false);
+        }
+
+        [Fact]
+        public void HingeChangeMessageAppliesTheNewMode()
+        {
+            SendHingeChange(false);
+            AssertModeApplied(true);
+
+            SendHingeChange(true);
+            AssertModeApplied(false);
+        }
+
+        [Fact]
+        public void LidClosingAppliesLaptopModeOnlyInTabletMode()
+        {
+            SendHingeChange(false);
+            DeviceFile.Write("KeyboardLight", false);
+            DeviceFile.Write("GSensor", false);
+            DeviceFile.Write("TouchPad", false);
+            AssertDeviceFileUnchangedBy(() => SendLidSwitch(0));
+            SendLidSwitch(1);
+
+            SendHingeChange(true);
+            SendLidSwitch(0);
+            Assert.Equal("True", DeviceFile.Read("FlipOver"));
+            AssertModeApplied(true);
+            SendLidSwitch(1);
+        }
+
+        [Fact]
+        public void ConsoleConnectReappliesTheHingeAndSessionLockOnlyLogs()
+        {
+            MethodInfo handler = typeof(FlipController).GetMethod("SystemEvents_SessionSwitch", BindingFlags.NonPublic | BindingFlags.Instance);
+            bool laptop = MoveHingeSilently();
+
+            AssertDeviceFileUnchangedBy(() => handler.Invoke(Notifier, new object[] { null, new SessionSwitchEventArgs(SessionSwitchReason.SessionLock) }));
+
+            handler.Invoke(Notifier, new object[] { null, new SessionSwitchEventArgs(SessionSwitchReason.ConsoleConnect) });
+            AssertModeApplied(laptop);
+        }
+
+        [Fact]
+        public void SensorArrivingReadyReappliesTheHingeAndNotAvailableChangesNothing()
+        {
+            // The platform raises SensorManager.SensorEnter; its handlers are the event's field.
+            Delegate sensorEnter = (Delegate)typeof(SensorManager).GetField("SensorEnter", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            bool laptop = MoveHingeSilently();
+
+            AssertDeviceFileUnchangedBy(() => sensorEnter.DynamicInvoke(new Sensor(), SensorState.NotAvailable));
+
+            sensorEnter.DynamicInvoke(new Sensor(), SensorState.Ready);
+            AssertModeApplied(laptop);
         }
 
         [Fact]
