@@ -32,7 +32,7 @@ namespace StaticTools
             lock (_sync)
             {
                 List<string> lines = new List<string>(File.Exists(FileName) ? File.ReadAllLines(FileName) : new string[0]);
-                int index = IndexOf(lines.ToArray(), key);
+                int index = IndexOf(lines, key);
                 if (index < 0)
                     lines.Add(key + "=" + value);
                 else
@@ -41,9 +41,9 @@ namespace StaticTools
             }
         }
 
-        private static int IndexOf(string[] lines, string key)
+        private static int IndexOf(IList<string> lines, string key)
         {
-            for (int i = 0; i < lines.Length; i++)
+            for (int i = 0; i < lines.Count; i++)
             {
                 int equals = lines[i].IndexOf('=');
                 if (equals > 0 && lines[i].Substring(0, equals).Trim() == key)
