@@ -95,7 +95,7 @@ namespace FlipControllerWinForm.Tests
             Assert.Equal(before, File.ReadAllText("FlipDevice.ini"));
         }
 
-        private static void WaitUntil(Func<bool> condition)
+        internal static void WaitUntil(Func<bool> condition)
         {
             Stopwatch watch = Stopwatch.StartNew();
             while (!condition() && watch.Elapsed < TimeSpan.FromSeconds(20))

@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Threading;
 using Xunit;
 
 namespace FlipControllerWinForm.Tests
@@ -41,9 +40,7 @@ namespace FlipControllerWinForm.Tests
                 }
                 controller = StartMono(Path.Combine(bin, "FlipController.exe"), folder);
 
-                Stopwatch watch = Stopwatch.StartNew();
-                while (!File.ReadAllText(device).Contains("WifiProduct=") && watch.Elapsed < TimeSpan.FromSeconds(20))
-                    Thread.Sleep(200);
+                NotifierTests.WaitUntil(() => File.ReadAllText(device).Contains("WifiProduct="));
             }
             finally
             {
