@@ -15,7 +15,7 @@ namespace StaticTools
         {
             lock (_sync)
             {
-                string[] lines = File.Exists(FileName) ? File.ReadAllLines(FileName) : new string[0];
+                List<string> lines = ReadLines();
                 int index = IndexOf(lines, key);
                 return index < 0 ? "" : lines[index].Substring(lines[index].IndexOf('=') + 1).Trim();
             }
@@ -31,7 +31,7 @@ namespace StaticTools
         {
             lock (_sync)
             {
-                List<string> lines = new List<string>(File.Exists(FileName) ? File.ReadAllLines(FileName) : new string[0]);
+                List<string> lines = ReadLines();
                 int index = IndexOf(lines, key);
                 if (index < 0)
                     lines.Add(key + "=" + value);
@@ -41,7 +41,12 @@ namespace StaticTools
             }
         }
 
-        private static int IndexOf(IList<string> lines, string key)
+        private static List<string> ReadLines()
+        {
+            return new List<string>(File.Exists(FileName) ? File.ReadAllLines(FileName) : new string[0]);
+        }
+
+        private static int IndexOf(List<string> lines, string key)
         {
             for (int i = 0; i < lines.Count; i++)
             {

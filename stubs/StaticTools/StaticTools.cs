@@ -40,8 +40,9 @@ namespace StaticTools
             PTPHardwareIDList.Clear();
             foreach (string id in DeviceFile.Read("PTPHardwareIDs").Split(','))
             {
-                if (id.Trim().Length > 0)
-                    PTPHardwareIDList.Add(id.Trim());
+                string trimmed = id.Trim();
+                if (trimmed.Length > 0)
+                    PTPHardwareIDList.Add(trimmed);
             }
             return PTPHardwareIDList.Count > 0;
         }
