@@ -121,7 +121,14 @@ namespace FlipControllerWinForm
         //     Private method to end the notifier (from a different thread)
         private void endForm()
         {
+            // The static events and the WMI watcher would otherwise keep calling this closed form.
+            Microsoft.Win32.SystemEvents.SessionSwitch -= new Microsoft.Win32.SessionSwitchEventHandler(SystemEvents_SessionSwitch);
+            Windows7.Sensors.SensorManager.SensorEnter -= SensorEnterHandler;
+            if (this._watcher != null)
+                this._watcher.Stop();
             this.Close();
+            // A later Start then sets up its new form.
+            mInstance = null;
             Application.Exit();
         }
 
@@ -134,8 +141,8 @@ namespace FlipControllerWinForm
         //   value:
         protected override void SetVisibleCore(bool value)
         {
-            // Runs only on the first call. The handle must exist before registering for power
-            // notifications, which pass Handle.
+            // Runs only on the first call after a start. The handle must exist before registering
+            // for power notifications, which pass Handle.
             if (mInstance == null)
             {
                 // Set internal window handle
@@ -484,7 +491,7 @@ namespace FlipControllerWinForm
             if ((Int32)wParam == PBT_POWERSETTINGCHANGE)
             {
                 POWERBROADCAST_SETTING ps = (POWERBROADCAST_SETTING)Marshal.PtrToStructure(lParam, typeof(POWERBROADCAST_SETTING));
-                IntPtr pData = lParam + Marshal.SizeOf(ps);
+                IntPtr pData = lParam + (int)Marshal.OffsetOf(typeof(POWERBROADCAST_SETTING), "Data");
                 Int32 data = (Int32)Marshal.PtrToStructure(pData, typeof(System.Int32));
                 // ============================================
                 // DATA EQUALS 0x00000000  
@@ -540,7 +547,7 @@ namespace FlipControllerWinForm
                     int count = 0;
 
                     // Up to 10 tries 500 ms apart, so this can block the calling thread for about
-                    // 5 s. Once created, the client is kept for later calls.
+                    // 5 s. Once created, the client is kept for later calls until a call on it fails.
                     while (this.wifiPowerServer == null && count < 10)
                     {
                         try
@@ -570,13 +577,24 @@ namespace FlipControllerWinForm
                 {
                     // SetPower is sent only after Initial succeeds, and Initial is called on every
                     // change.
-                    if (!this.wifiPowerServer.Initial())
+                    try
                     {
-                        Tools.ShowLog("wifiPowerServer.Initial() is false", Process.GetCurrentProcess().SessionId.ToString(), false);
+                        if (!this.wifiPowerServer.Initial())
+                        {
+                            Tools.ShowLog("wifiPowerServer.Initial() is false", Process.GetCurrentProcess().SessionId.ToString(), false);
+                        }
+                        else
+                        {
+                            this.wifiPowerServer.SetPower(setLow, WifiStaticSettings.SupportWifiSetting);
+                        }
                     }
-                    else
+                    catch
                     {
-                        this.wifiPowerServer.SetPower(setLow, WifiStaticSettings.SupportWifiSetting);
+                        // The channel may be unusable, as after a service restart, so the next
+                        // call builds a new client.
+                        this.wifiPowerServer.Abort();
+                        this.wifiPowerServer = null;
+                        throw;
                     }
                 }
 
@@ -632,9 +650,19 @@ namespace FlipControllerWinForm
                 else
                 {
                     // One call per hardware ID; an empty list sends nothing.
-                    foreach (String item in Tools.PTPHardwareIDList)
+                    try
                     {
-                        this.flipPTPSercerClient.SetPTPStatus(item, enable);
+                        foreach (String item in Tools.PTPHardwareIDList)
+                        {
+                            this.flipPTPSercerClient.SetPTPStatus(item, enable);
+                        }
+                    }
+                    catch
+                    {
+                        // A failed call does not always fault the channel, so it is dropped here too.
+                        this.flipPTPSercerClient.Abort();
+                        this.flipPTPSercerClient = null;
+                        throw;
                     }
                 }
             }

@@ -6,8 +6,8 @@ using Xunit.Sdk;
 namespace FlipControllerWinForm.Tests
 {
     /// <summary>
-    /// Runs a class's tests in the order they are written: the notifier is started once per process,
-    /// so the test that stops it before any start comes first and the one that stops it comes last.
+    /// Runs a class's tests in the order they are written: the tests share one started notifier, so
+    /// the test that stops it before any start comes first and the one that stops it comes last.
     /// </summary>
     public class DeclarationOrderer : ITestCaseOrderer
     {

@@ -14,16 +14,17 @@ namespace FlipControllerWinForm.Tests
 {
     /// <summary>
     /// The notifier that FlipController.Start() brings up, in this process, reading and writing the
-    /// device file of the StaticTools stand-in in a fresh folder. No PTP IDs and no Wi-Fi power
-    /// change, so no service is called. Each event is delivered as the host would, to the started
-    /// notifier's own handler.
+    /// device file of the StaticTools stand-in in a folder of this process's own. No PTP IDs and no
+    /// Wi-Fi power change, so no service is called, until the last test. Each event is delivered as
+    /// the host would, to the started notifier's own handler.
     /// </summary>
     [TestCaseOrderer("FlipControllerWinForm.Tests.DeclarationOrderer", "FlipController.Tests")]
     public class NotifierTests
     {
         static NotifierTests()
         {
-            string folder = Path.Combine(Path.GetTempPath(), "FlipControllerTests-" + Guid.NewGuid().ToString("N"));
+            // Named after the process, so that another AppDomain of it runs in the same folder.
+            string folder = Path.Combine(Path.GetTempPath(), "FlipControllerTests-" + Process.GetCurrentProcess().Id);
             Directory.CreateDirectory(folder);
             Directory.SetCurrentDirectory(folder);
         }
@@ -67,19 +68,23 @@ namespace FlipControllerWinForm.Tests
             SendToWndProc(0x0400, 250, IntPtr.Zero);
         }
 
+        private static void SendHingeChangeToLaptop()
+        {
+            SendHingeChange(false);
+        }
+
         /// <summary>
-        /// WM_POWERBROADCAST with PBT_POWERSETTINGCHANGE for the lid switch; data 0 is closed. The
-        /// handler reads an Int32 just past the 24-byte struct, so 28 bytes are allocated.
+        /// WM_POWERBROADCAST with PBT_POWERSETTINGCHANGE for the lid switch, as the system lays it
+        /// out: a GUID, the data's length and a DWORD of data, 0 meaning closed.
         /// </summary>
         private static void SendLidSwitch(int data)
         {
-            IntPtr setting = Marshal.AllocHGlobal(28);
+            IntPtr setting = Marshal.AllocHGlobal(24);
             try
             {
                 Marshal.Copy(new Guid("ba3e0f4d-b817-4094-a2d1-d56379e6a0f3").ToByteArray(), 0, setting, 16);
                 Marshal.WriteInt32(setting, 16, 4);
                 Marshal.WriteInt32(setting, 20, data);
-                Marshal.WriteInt32(setting, 24, data);
                 SendToWndProc(536, 0x8013, setting);
             }
             finally
@@ -167,13 +172,56 @@ namespace FlipControllerWinForm.Tests
         }
 
         [Fact]
-        public void StopEndsTheNotifier()
+        public void StopEndsTheNotifierAndALaterStartAppliesTheHingeAgain()
         {
             FlipController notifier = Notifier;
             FlipController.Stop();
 
             WaitUntil(() => notifier.IsDisposed);
             Assert.True(notifier.IsDisposed);
+
+            bool laptop = MoveHingeSilently();
+            FlipController.Start();
+            WaitUntil(() => Notifier != null && DeviceFile.Read("KeyboardLight") == laptop.ToString());
+            AssertModeApplied(laptop);
+            FlipController.Stop();
+        }
+
+        /// <summary>
+        /// FlipController.exe's own Main, in an AppDomain with its own .config so that it reaches the
+        /// services. An update whose call finds the old connection gone fails; the next must not.
+        /// </summary>
+        [Fact]
+        public void UpdatesReachTheServicesAgainAfterTheyRestart()
+        {
+            File.WriteAllText("FlipDevice.ini", "FlipOver=True\nPTPHardwareIDs=PTP_A\nWifiPowerChange=True\nWifiSetting=Intel\n");
+            AppDomainSetup setup = new AppDomainSetup { ApplicationBase = StartCommandTests.Bin, ConfigurationFile = Path.Combine(StartCommandTests.Bin, "FlipController.exe.config") };
+            AppDomain program = AppDomain.CreateDomain("FlipController", null, setup);
+            Process services = StartCommandTests.StartServices(Directory.GetCurrentDirectory());
+            try
+            {
+                Thread main = new Thread(() => program.ExecuteAssembly(Path.Combine(StartCommandTests.Bin, "FlipController.exe")));
+                main.IsBackground = true;
+                main.Start();
+                WaitUntil(() => DeviceFile.Read("WifiLow") == "True");
+
+                services.Kill();
+                services.WaitForExit();
+                services = StartCommandTests.StartServices(Directory.GetCurrentDirectory());
+                WaitUntil(() =>
+                {
+                    program.DoCallBack(SendHingeChangeToLaptop);
+                    return DeviceFile.Read("WifiLow") == "False";
+                });
+            }
+            finally
+            {
+                services.Kill();
+                program.DoCallBack(FlipController.Stop);
+            }
+
+            Assert.Equal("True", DeviceFile.Read("PTP PTP_A"));
+            Assert.Equal("False", DeviceFile.Read("WifiLow"));
         }
     }
 }

@@ -7,11 +7,13 @@ namespace FlipControllerWinForm.Tests
 {
     /// <summary>
     /// The start command as its user runs it: the services stand-in, then FlipController.exe, as
-    /// processes in a fresh folder. In-process tests can't reach the services: the test host reads
-    /// its own .config.
+    /// processes in a fresh folder. The test host reads its own .config, so in-process the program
+    /// reaches the services only from an AppDomain given FlipController.exe.config.
     /// </summary>
     public class StartCommandTests
     {
+        internal static readonly string Bin = Path.GetDirectoryName(typeof(StartCommandTests).Assembly.Location);
+
         private static Process StartMono(string exe, string folder)
         {
             ProcessStartInfo info = new ProcessStartInfo("mono", "\"" + exe + "\"");
@@ -21,24 +23,32 @@ namespace FlipControllerWinForm.Tests
             return Process.Start(info);
         }
 
+        /// <summary>
+        /// Starts the services stand-in in that folder and returns once it listens.
+        /// </summary>
+        internal static Process StartServices(string folder)
+        {
+            Process services = StartMono(Path.Combine(Bin, "FlipServices.exe"), folder);
+            string line;
+            while ((line = services.StandardOutput.ReadLine()) != null && !line.Contains("listening"))
+            {
+            }
+            return services;
+        }
+
         [Fact]
         public void StartInTabletModeTurnsTouchpadsOffAndWifiPowerLow()
         {
-            string bin = Path.GetDirectoryName(typeof(StartCommandTests).Assembly.Location);
             string folder = Path.Combine(Path.GetTempPath(), "FlipControllerStart-" + Guid.NewGuid().ToString("N"));
             string device = Path.Combine(folder, "FlipDevice.ini");
             Directory.CreateDirectory(folder);
             File.WriteAllText(device, "FlipOver=True\nPTPHardwareIDs=PTP_A,PTP_B\nWifiPowerChange=True\nWifiSetting=Realtek\n");
 
-            Process services = StartMono(Path.Combine(bin, "FlipServices.exe"), folder);
+            Process services = StartServices(folder);
             Process controller = null;
             try
             {
-                string line;
-                while ((line = services.StandardOutput.ReadLine()) != null && !line.Contains("listening"))
-                {
-                }
-                controller = StartMono(Path.Combine(bin, "FlipController.exe"), folder);
+                controller = StartMono(Path.Combine(Bin, "FlipController.exe"), folder);
 
                 NotifierTests.WaitUntil(() => File.ReadAllText(device).Contains("WifiProduct="));
             }
