@@ -659,9 +659,9 @@ namespace FlipControllerWinForm
                     }
                     catch
                     {
-                        // A failed call does not always fault the channel, so it is dropped here too.
+                        // A failed call does not always fault the channel; aborting closes it, so the
+                        // next call rebuilds it as above.
                         this.flipPTPSercerClient.Abort();
-                        this.flipPTPSercerClient = null;
                         throw;
                     }
                 }
