@@ -75,7 +75,7 @@ namespace FlipControllerWinForm
         private bool isLidClosed = false;
 
         private WifiPowerServer.WifiPowerServerClient wifiPowerServer;
-        private FlipPTPServer.FlipPTPServerClient flipPTPSercerClient;
+        private FlipPTPServer.FlipPTPServerClient flipPTPServerClient;
         private bool HavePTPDevice = false;
 
         //
@@ -611,24 +611,24 @@ namespace FlipControllerWinForm
             {
                 // A closed or faulted channel cannot be reused, so it is aborted and rebuilt with
                 // the same 10 × 500 ms retry.
-                if (this.flipPTPSercerClient == null || this.flipPTPSercerClient.State == CommunicationState.Closed || this.flipPTPSercerClient.State == CommunicationState.Faulted)
+                if (this.flipPTPServerClient == null || this.flipPTPServerClient.State == CommunicationState.Closed || this.flipPTPServerClient.State == CommunicationState.Faulted)
                 {
-                    if (this.flipPTPSercerClient != null)
+                    if (this.flipPTPServerClient != null)
                     {
-                        this.flipPTPSercerClient.Abort();
-                        this.flipPTPSercerClient = null;
+                        this.flipPTPServerClient.Abort();
+                        this.flipPTPServerClient = null;
                     }
 
                     int count = 0;
 
-                    while (this.flipPTPSercerClient == null && count < 10)
+                    while (this.flipPTPServerClient == null && count < 10)
                     {
                         try
                         {
                             Tools.ShowLog("SetPTPStatus new flipPTPSercerClient count:" + count, Process.GetCurrentProcess().SessionId.ToString(), false);
-                            this.flipPTPSercerClient = new FlipPTPServer.FlipPTPServerClient();
+                            this.flipPTPServerClient = new FlipPTPServer.FlipPTPServerClient();
 
-                            if (this.flipPTPSercerClient == null)
+                            if (this.flipPTPServerClient == null)
                             {
                                 Thread.Sleep(500);
                                 count++;
@@ -643,7 +643,7 @@ namespace FlipControllerWinForm
                     }
                 }
 
-                if (this.flipPTPSercerClient == null)
+                if (this.flipPTPServerClient == null)
                 {
                     Tools.ShowLog("flipPTPSercerClient == null", Process.GetCurrentProcess().SessionId.ToString(), false);
                 }
@@ -654,14 +654,14 @@ namespace FlipControllerWinForm
                     {
                         foreach (String item in Tools.PTPHardwareIDList)
                         {
-                            this.flipPTPSercerClient.SetPTPStatus(item, enable);
+                            this.flipPTPServerClient.SetPTPStatus(item, enable);
                         }
                     }
                     catch
                     {
                         // A failed call does not always fault the channel; aborting closes it, so the
                         // next call rebuilds it as above.
-                        this.flipPTPSercerClient.Abort();
+                        this.flipPTPServerClient.Abort();
                         throw;
                     }
                 }
