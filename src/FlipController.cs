@@ -325,7 +325,7 @@ namespace FlipControllerWinForm
 
                 // Built after the first update, so a resume arriving earlier is not deferred.
                 _resumeCheckStatusDelayTimer = new System.Timers.Timer();
-                _resumeCheckStatusDelayTimer.Interval = (double)1000;
+                _resumeCheckStatusDelayTimer.Interval = 1000;
                 _resumeCheckStatusDelayTimer.Elapsed += new ElapsedEventHandler(DelayTimer_Elapsed);
                 // Used one-shot: Elapsed stops it before doing the work.
                 _resumeCheckStatusDelayTimer.Stop();
