@@ -230,41 +230,39 @@ namespace FlipControllerWinForm
                 // Win32_PowerManagementEvent type 7 is resume from suspend.
                 if (evt == 7)
                 {
+                    lock (_lock)
                     {
-                        lock (_lock)
+                        Tools.ShowLog("SystemEvents_PowerModeChanged get resume 7", Process.GetCurrentProcess().SessionId.ToString(), false);
+                        // The session 0 instance acts only when no FlipController runs in the
+                        // active console session. Any other instance acts only if it owns that
+                        // session, so one instance handles a resume.
+                        if (Process.GetCurrentProcess().SessionId == 0)
                         {
-                            Tools.ShowLog("SystemEvents_PowerModeChanged get resume 7", Process.GetCurrentProcess().SessionId.ToString(), false);
-                            // The session 0 instance acts only when no FlipController runs in the
-                            // active console session. Any other instance acts only if it owns that
-                            // session, so one instance handles a resume.
-                            if (Process.GetCurrentProcess().SessionId == 0)
+                            if (!HaveActiveSessionProcessHandle())
                             {
-                                if (!HaveActiveSessionProcessHandle())
+                                Tools.ShowLog("SystemEvents_PowerModeChanged session 0 have no active FlipController", Process.GetCurrentProcess().SessionId.ToString(), false);
+                                if (_resumeCheckStatusDelayTimer != null)
                                 {
-                                    Tools.ShowLog("SystemEvents_PowerModeChanged session 0 have no active FlipController", Process.GetCurrentProcess().SessionId.ToString(), false);
-                                    if (_resumeCheckStatusDelayTimer != null)
-                                    {
-                                        // Stop then Start restarts the 1 s countdown, so several
-                                        // resume events collapse into one update. If the timer is
-                                        // not yet created, nothing happens.
-                                        _resumeCheckStatusDelayTimer.Stop();
-                                        _resumeCheckStatusDelayTimer.Start();
-                                        _resumeIn1s = true;
-                                    }
+                                    // Stop then Start restarts the 1 s countdown, so several
+                                    // resume events collapse into one update. If the timer is
+                                    // not yet created, nothing happens.
+                                    _resumeCheckStatusDelayTimer.Stop();
+                                    _resumeCheckStatusDelayTimer.Start();
+                                    _resumeIn1s = true;
                                 }
                             }
-                            else
+                        }
+                        else
+                        {
+                            Tools.ShowLog("SystemEvents_PowerModeChanged Resume :" + evt + "  check activeSessionID", Process.GetCurrentProcess().SessionId.ToString(), false);
+                            if (ApplicationLoader.WTSGetActiveConsoleSessionId() == (uint)Process.GetCurrentProcess().SessionId)
                             {
-                                Tools.ShowLog("SystemEvents_PowerModeChanged Resume :" + evt + "  check activeSessionID", Process.GetCurrentProcess().SessionId.ToString(), false);
-                                if (ApplicationLoader.WTSGetActiveConsoleSessionId() == (uint)Process.GetCurrentProcess().SessionId)
+                                Tools.ShowLog("SystemEvents_PowerModeChanged Resume :" + evt + "  and get current sessionid", Process.GetCurrentProcess().SessionId.ToString(), false);
+                                if (_resumeCheckStatusDelayTimer != null)
                                 {
-                                    Tools.ShowLog("SystemEvents_PowerModeChanged Resume :" + evt + "  and get current sessionid", Process.GetCurrentProcess().SessionId.ToString(), false);
-                                    if (_resumeCheckStatusDelayTimer != null)
-                                    {
-                                        _resumeCheckStatusDelayTimer.Stop();
-                                        _resumeCheckStatusDelayTimer.Start();
-                                        _resumeIn1s = true;
-                                    }
+                                    _resumeCheckStatusDelayTimer.Stop();
+                                    _resumeCheckStatusDelayTimer.Start();
+                                    _resumeIn1s = true;
                                 }
                             }
                         }
@@ -677,14 +675,12 @@ namespace FlipControllerWinForm
             {
                 try
                 {
-                    {
-                        TransformLib.LibToastLauncher.SessionFinder.GetLocalInteractiveSession();
-                        // The helper takes "notebook" or "tablet" as its argument.
-                        if (setlaptop)
-                            ApplicationLoader.RunProcessByNormal(_currentDirectory + "\\TransformNotifierGMR.exe", "notebook", false);
-                        else
-                            ApplicationLoader.RunProcessByNormal(_currentDirectory + "\\TransformNotifierGMR.exe", "tablet", false);
-                    }
+                    TransformLib.LibToastLauncher.SessionFinder.GetLocalInteractiveSession();
+                    // The helper takes "notebook" or "tablet" as its argument.
+                    if (setlaptop)
+                        ApplicationLoader.RunProcessByNormal(_currentDirectory + "\\TransformNotifierGMR.exe", "notebook", false);
+                    else
+                        ApplicationLoader.RunProcessByNormal(_currentDirectory + "\\TransformNotifierGMR.exe", "tablet", false);
                 }
                 catch (Exception ex)
                 {
@@ -700,10 +696,8 @@ namespace FlipControllerWinForm
             {
                 try
                 {
-                    {
-                        // "no" asks the helper to withdraw the toast.
-                        ApplicationLoader.RunProcessByNormal(_currentDirectory + "\\TransformNotifierGMR.exe", "no", false);
-                    }
+                    // "no" asks the helper to withdraw the toast.
+                    ApplicationLoader.RunProcessByNormal(_currentDirectory + "\\TransformNotifierGMR.exe", "no", false);
                 }
                 catch (Exception ex)
                 {
